@@ -1,0 +1,4 @@
+interface ICursorListener
+{
+	void OnCursorChanged();
+}

@@ -1,0 +1,163 @@
+using System;
+using System.Drawing;
+using System.Linq;
+
+internal sealed class CaretHandles
+{
+    private int _verticalAlignment;
+    private Rectangle _lastBitmap;
+    private Rectangle _padding;
+    private int _horizontalOffset;
+
+    public CaretHandles()
+    {
+        
+    }
+
+    public void SetScrollOffset(int o)
+    {
+        this._horizontalOffset = o;
+    }
+
+    public Rectangle GetBounds()
+    {
+        return this._padding;
+    }
+    public void SetBounds(Rectangle r)
+    {
+        this._padding = r;
+    }
+
+    public bool TryHitHandle(TextSelection te, WrappedDocument blob, Point p)
+    {
+        Rectangle start = GetHandleRect(blob, te.GetSelectionStart());
+        if (start.Contains(p))
+        {
+            this._lastBitmap = start;
+            te.GetCaret().SetPosition(te.GetSelectionStart());
+            return true;
+        }
+        start = GetHandleRect(blob, te.GetSelectionEnd());
+        if (start.Contains(p))
+        {
+            this._lastBitmap = start;
+            te.GetCaret().SetPosition(te.GetSelectionEnd());
+            return true;
+        }
+        return false;
+    }
+
+    public void DragHandle(TextSelection te, WrappedDocument blob, Point p)
+    {
+        //Change positions as the mouse gets too close
+        if (p.X <= this._lastBitmap.Left + this._lastBitmap.Width / 2
+            || p.X < this.GetBounds().Left + 5)
+        {
+            while ((p.X <= this._lastBitmap.Left + this._lastBitmap.Width / 2
+                || p.X < this.GetBounds().Left + 5)
+                && te.GetCaret().GetPosition().Index > 0)
+            {
+                te.ExtendUp();
+                this._lastBitmap = GetHandleRect(blob, te.GetCaret().GetPosition());
+            }
+        }
+        if (p.Y <= this._lastBitmap.Top)
+        {
+            while (p.Y <= this._lastBitmap.Top
+                && te.GetCaret().GetPosition().Line != 0)
+            {
+                te.ExtendBackward();
+                this._lastBitmap = GetHandleRect(blob, te.GetCaret().GetPosition());
+            }
+        }
+        if (p.X >= this._lastBitmap.Right - this._lastBitmap.Width/2)
+        {
+            while (p.X >= this._lastBitmap.Right - this._lastBitmap.Width / 2 &&
+                te.GetCaret().GetPosition().Index < blob.GetLines()[te.GetCaret().GetPosition().Line].GetCachedText().Length
+                )
+            {
+                //Skip!
+                if (blob.GetLines()[te.GetCaret().GetPosition().Line].GetCachedText().Length == 2 &&
+                    blob.GetLines()[te.GetCaret().GetPosition().Line].HasTrailingBreak())
+                {
+                    te.MoveToLineStart();
+                    break;
+                }
+                if (te.GetCaret().GetPosition().Index == 
+                    blob.GetLines()[te.GetCaret().GetPosition().Line].GetCachedText().Length - 1)
+                {
+                    te.MoveToLineStart();
+                    break;
+                }
+
+                te.ExtendDown();
+                this._lastBitmap = GetHandleRect(blob, te.GetCaret().GetPosition());
+            }
+        }
+        if (p.Y >= this._lastBitmap.Bottom - this._lastBitmap.Height / 3)
+        {
+            while (p.Y >= this._lastBitmap.Bottom - this._lastBitmap.Height / 3
+                && te.GetCaret().GetPosition().Line < blob.GetLines().Count - 1)
+            {
+                te.ExtendForward();
+                this._lastBitmap = GetHandleRect(blob, te.GetCaret().GetPosition());
+            }
+        }
+    }
+
+    /// <summary>
+    /// Sets the scroll offset and follows the caret when the point leaves the handle
+    /// </summary>
+    /// <param name="te"></param>
+    /// <param name="blob"></param>
+    /// <param name="offset"></param>
+    /// <param name="p"></param>
+    public void UpdateScroll(TextSelection te, WrappedDocument blob, int offset, Point p)
+    {
+        SetScrollOffset(offset);
+        this._lastBitmap = GetHandleRect(blob, te.GetCaret().GetPosition());
+        if (p.Y <= this._lastBitmap.Top)
+        {
+            te.ExtendBackward();
+            this._lastBitmap = GetHandleRect(blob, te.GetCaret().GetPosition());
+        }
+        if (p.Y >= this._lastBitmap.Bottom)
+        {
+            te.ExtendForward();
+            this._lastBitmap = GetHandleRect(blob, te.GetCaret().GetPosition());
+        }
+    }
+
+    public void SetLineHeight(int i)
+    {
+        this._verticalAlignment = i;
+    }
+    /// <summary>
+    /// Returns the current line height inside the editor
+    /// </summary>
+    /// <returns></returns>
+    public int GetLineHeight()
+    {
+        return this._verticalAlignment;
+    }
+
+    /// <summary>
+    /// Returns the location of the mouse position
+    /// </summary>
+    /// <param name="blob"></param>
+    /// <param name="t"></param>
+    /// <returns></returns>
+    public Rectangle GetHandleRect(WrappedDocument blob, TextPosition t)
+    {
+        Rectangle r = new Rectangle(
+            0, 0, 2 * this._verticalAlignment, (int) (2.5f * this._verticalAlignment));
+
+        r.Y = (t.Line) * this._verticalAlignment - 
+            this._horizontalOffset - 
+            this._verticalAlignment / 2 + 
+            this.GetBounds().Y;
+
+        r.X = blob.MeasureOffsetX(t) - r.Width / 2 + this.GetBounds().X;
+        return r;
+    }
+}
