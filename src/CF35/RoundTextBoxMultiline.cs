@@ -947,7 +947,7 @@ namespace EvreRex.RoundTextBoxMultiline
 		protected override void OnKeyUp(KeyEventArgs e)
 		{
 			base.OnKeyUp(e);
-			if (m_Scrollbar.HideScrollBar())
+			if (m_Scrollbar.GetVisible())
 				m_ChangeBitmapTimer.Enabled = true;
 		}
 
@@ -975,6 +975,7 @@ namespace EvreRex.RoundTextBoxMultiline
 			{
 				if ((e.KeyChar == 13) && !ReadOnly && AcceptReturn)
 				{
+					m_Selection = false;
 					TextPosition textPosition = m_TextBox.InsertLineBreak(m_TextProcessor.GetPosition());
 					textPosition.SetRow(textPosition.GetRow() + 1);
 					textPosition.SetColumn(0);
@@ -1756,13 +1757,13 @@ namespace EvreRex.RoundTextBoxMultiline
 
 		private void FocusRectangle()
 		{
-			if (m_Scrollbar != null && m_TextBox.GetLines() != null && m_RowHeight != 0)
+			if (m_Scrollbar != null && m_TextBox != null && m_TextBox.GetLines() != null && m_RowHeight != 0)
 			{
 				m_Scrollbar.SetLevel(ScrollBarRadius);
 
 				m_Scrollbar.SetBackColor(ScrollBarColor);
-				m_Scrollbar.SetRowsCount((Height - Margins.Top - Margins.Bottom) / m_RowHeight);
-				m_Scrollbar.SetSize(new Size((int)(ScrollBarWidth * m_ScaleFactor.Height),
+				m_Scrollbar.SetPageSize((Height - Margins.Top - Margins.Bottom) / m_RowHeight);
+				m_Scrollbar.SetExtent(new Size((int)(ScrollBarWidth * m_ScaleFactor.Height),
 					Height - 2 * (Radius + 1) * (int)m_ScaleFactor.Height));
 				m_Scrollbar.SetLocation(new Point(Width - (int)(ScrollBarWidth * m_ScaleFactor.Height) - (int)(3 * m_ScaleFactor.Height),
 					(Radius + 1) * (int)m_ScaleFactor.Height));
@@ -1775,7 +1776,7 @@ namespace EvreRex.RoundTextBoxMultiline
 		{
 			if (m_Scrollbar.GetExtent().Height < m_Scrollbar.GetExtent().Width)
 			{
-				m_Scrollbar.SetSize(new Size(m_Scrollbar.GetExtent().Width, m_Scrollbar.GetExtent().Width));
+				m_Scrollbar.SetExtent(new Size(m_Scrollbar.GetExtent().Width, m_Scrollbar.GetExtent().Width));
 			}
 			using (Bitmap temp = new Bitmap(m_Scrollbar.GetExtent().Width + 1, m_Scrollbar.GetExtent().Height + 1))
 			{

@@ -96,7 +96,7 @@ internal sealed class WrappedDocument
     private List<LineCollection> ResetLineList()
     {
         //Start breaing down the lines. First separate with \n
-        string[] fullLines = { "\n", "\r" };
+        string[] fullLines = { "\r\n", "\n", "\r" };
         string[] wholeLines = GetWords(_text, fullLines);
 
         List<LineCollection> lines = new List<LineCollection>();
@@ -584,7 +584,7 @@ internal sealed class WrappedDocument
 
             string computeString = toCompute.Substring(0, index);
 
-            return (int)_g.MeasureString(computeString, GetFont()).Width;
+            return (int)TextRun.Measure(_g, GetFont(), computeString).Width;
         }
         return 0;
     }
@@ -629,7 +629,7 @@ internal sealed class WrappedDocument
         TextRun currentText = tl.GetLine(i);
         for (int j = 0; j < tl.GetLine(i).GetText().Length - 1; j++)
         {
-            SizeF size = _g.MeasureString((currentText.GetText()[j]).ToString(), _font);
+            SizeF size = TextRun.Measure(_g, _font, (currentText.GetText()[j]).ToString());
             if (tlWidth + (size.Width / 2) >= x_pos)
                 break;
             tlWidth += size.Width;
@@ -709,7 +709,7 @@ internal sealed class WrappedDocument
                 for (int i2 = word.Length - 1; i2 > 0; i2--)
                 {
                     string combination = word.Substring(0, i2);
-                    SizeF size = _g.MeasureString(combination, _font);
+                    SizeF size = TextRun.Measure(_g, _font, combination);
                     if (size.Width < GetWrapWidth())
                     {
 

@@ -10,15 +10,24 @@ internal sealed class TextRun
     private SizeF _sizef;
     private string _text;
     private bool _eol, _eolFirst;
+    private static readonly StringFormat _measureFormat = new StringFormat(StringFormatFlags.MeasureTrailingSpaces);
     
     public TextRun(Graphics g, Font f, string text)
     {
         _text = text;
         if (text != string.Empty)
         {
-            _sizef = g.MeasureString(text, f);
+            _sizef = Measure(g, f, text);
             this._eol = (text[text.Length - 1] == '\n');
         }
+    }
+
+    /// <summary>
+    /// Measures the text with its trailing spaces, as the Compact Framework did
+    /// </summary>
+    public static SizeF Measure(Graphics g, Font f, string text)
+    {
+        return g.MeasureString(text, f, PointF.Empty, _measureFormat);
     }
 
     public bool HasNewline() { return _eol; }
@@ -226,9 +235,10 @@ internal sealed class CursorController
     }
     public TextPosition MoveLineEnd()
     {
-        if (this._pos.Index != this._textBlob.GetLines()[this._pos.Line].GetCachedText().Length)
+        int end = this._textBlob.GetLines()[this._pos.Line].GetCachedText().TrimEnd('\r', '\n').Length;
+        if (this._pos.Index != end)
         {
-            this._pos.Index = this._textBlob.GetLines()[this._pos.Line].GetCachedText().Length;
+            this._pos.Index = end;
             this._lastXPosition = this._textBlob.MeasureOffsetX(this._pos);
             this._control.OnCursorChanged();
         }

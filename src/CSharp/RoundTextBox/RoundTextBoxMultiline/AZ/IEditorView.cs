@@ -31,9 +31,9 @@ interface IEditorView
 
 	void Draw(Graphics graphics);
 
-	int GetLine();
+	int GetPageSize();
 
-	void SetLine(int line);
+	void SetPageSize(int pageSize);
 
 	int GetColumn();
 
@@ -47,9 +47,9 @@ interface IEditorView
 
 	void SetSelectionLength(int length);
 
-	int GetScrollOffset();
+	int GetScrollPosition();
 
-	void SetScrollOffset(int offset);
+	void SetScrollPosition(int position);
 
 	[MethodImpl(MethodImplOptions.Synchronized)]
 	void AddSelectionChanged(EventHandler handler);

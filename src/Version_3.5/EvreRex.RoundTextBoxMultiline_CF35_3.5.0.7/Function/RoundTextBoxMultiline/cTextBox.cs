@@ -593,12 +593,12 @@ internal sealed class ScrollThumb : IEditorView
         _SelectionLength = value;
     }
 
-    public int GetScrollOffset()
+    public int GetScrollPosition()
     {
         return _ScrollOffset;
     }
 
-    public void SetScrollOffset(int value)
+    public void SetScrollPosition(int value)
     {
         if (value != _ScrollOffset)
         {
@@ -677,7 +677,7 @@ internal sealed class ScrollThumb : IEditorView
         }
 
         // Calc thumb top
-        offset = GetScrollOffset();
+        offset = GetScrollPosition();
         thumbTop = (int)(GetExtent().Height * (offset / range));
         if (thumbTop > GetExtent().Height - thumbHeight)
         {
