@@ -80,6 +80,19 @@ class TestBox : RoundTextBoxMultiline
 		Up(x, toY);
 	}
 
+	/// <summary>
+	/// What the designer does to restore the defaults; true when all were restored.
+	/// </summary>
+	public bool ResetToDefaults()
+	{
+		ResetRadius();
+		ResetMargins();
+		ResetGradientBackground();
+		ResetFont();
+		ResetRowHeightScale();
+		return !(ShouldSerializeRadius() || ShouldSerializeMargins() || ShouldSerializeFont() || ShouldSerializeRowHeightScale());
+	}
+
 	public int RowHeight
 	{
 		get
@@ -119,6 +132,51 @@ class TestBox : RoundTextBoxMultiline
 						return y;
 		}
 		return -1;
+	}
+
+	/// <summary>
+	/// The first column inside the box, past the border, that holds a dark pixel: the left of the text.
+	/// </summary>
+	public int TextLeft()
+	{
+		using (Bitmap bitmap = Render())
+		{
+			for (int x = 3; x < Width - 20; x++)
+				for (int y = 3; y < Height - 3; y++)
+					if (bitmap.GetPixel(x, y).GetBrightness() < 0.3f)
+						return x;
+		}
+		return -1;
+	}
+
+	/// <summary>
+	/// The top of the scroll thumb.
+	/// </summary>
+	public int ThumbTop()
+	{
+		using (Bitmap bitmap = Render())
+		{
+			for (int y = 0; y < Height; y++)
+				if (bitmap.GetPixel(Width - 3 - ScrollBarWidth / 2, y).ToArgb() == ScrollBarColor.ToArgb())
+					return y;
+		}
+		return -1;
+	}
+
+	/// <summary>
+	/// The number of pixels of that colour.
+	/// </summary>
+	public int Count(Color color)
+	{
+		int count = 0;
+		using (Bitmap bitmap = Render())
+		{
+			for (int x = 0; x < Width; x++)
+				for (int y = 0; y < Height; y++)
+					if (bitmap.GetPixel(x, y).ToArgb() == color.ToArgb())
+						count++;
+		}
+		return count;
 	}
 
 	public static string Rows(int count)

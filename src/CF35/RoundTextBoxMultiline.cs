@@ -472,7 +472,9 @@ namespace EvreRex.RoundTextBoxMultiline
 			{
 				if (m_Layout != value)
 				{
+					m_Layout.PropertyChanged -= Layout_PropertyChanged;
 					m_Layout = value;
+					m_Layout.PropertyChanged += Layout_PropertyChanged;
 					ResetMarginsOnLayoutChanged();
 					if (m_TextBox != null)
 						m_TextBox.SetWrapWidth(Width - m_Layout.Left - m_Layout.Right);

@@ -468,7 +468,7 @@ internal sealed class TextSelection
         }
         if (GetSelectionStart().GetColumn() >= ctl.GetLines()[row].GetCachedText().Length)
         {
-            col = ctl.GetLines()[row].GetCachedText().Length - 1;
+            col = Math.Max(0, ctl.GetLines()[row].GetCachedText().Length - 1);
         }
         SetSelectionStart(new TextPosition(row, col));
 
@@ -479,7 +479,7 @@ internal sealed class TextSelection
         }
         if (GetSelectionEnd().GetColumn() >= ctl.GetLines()[row].GetCachedText().Length)
         {
-            col = ctl.GetLines()[row].GetCachedText().Length - 1;
+            col = Math.Max(0, ctl.GetLines()[row].GetCachedText().Length - 1);
         }
         SetSelectionEnd(new TextPosition(row, col));
 
