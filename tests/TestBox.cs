@@ -53,16 +53,16 @@ class TestBox : RoundTextBoxMultiline
 	}
 
 	public void Down(int x, int y) { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); }
-	public void Move(int x, int y) { OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, x, y, 0)); }
+	public new void Move(int x, int y) { OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, x, y, 0)); }
 	public void Up(int x, int y) { OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); }
 
-	public void Click(int x, int y)
+	public new void Click(int x, int y)
 	{
 		Down(x, y);
 		Up(x, y);
 	}
 
-	public void DoubleClick(int x, int y)
+	public new void DoubleClick(int x, int y)
 	{
 		Click(x, y);
 		OnDoubleClick(EventArgs.Empty);
