@@ -43,6 +43,13 @@ public class RuleTests : IDisposable
 			}
 		}
 		Assert.InRange(rows, 3, 5);
+
+		string word = new string('a', 70) + " end";
+		box.Text = word;
+		box.Select(word.Length, 0);
+		box.Key(Keys.Down);
+		box.Type("X");
+		Assert.Equal(word + "X", box.Text);
 	}
 
 	[Fact]
@@ -83,7 +90,7 @@ public class RuleTests : IDisposable
 	}
 
 	[Fact]
-	public void EndStopsBeforeTheLineBreak()
+	public void EndAClickAndAHandleStopBeforeTheLineBreak()
 	{
 		box.Text = "alpha beta\ngamma delta\nepsilon";
 		box.Select(0, 0);
@@ -91,6 +98,23 @@ public class RuleTests : IDisposable
 		box.Key(Keys.End);
 		box.Type("X");
 		Assert.Equal("alpha beta\ngamma deltaX\nepsilon", box.Text);
+
+		box.Text = "alpha beta";
+		box.Select(10, 0);
+		box.Type("\rgamma\rdelta\repsilon");
+		int rowHeight = box.RowHeight, x;
+		box.Click(box.Width - 40, box.Margins.Top + rowHeight * 3 / 2);
+		box.Type("XY");
+		Assert.Equal("alpha beta\r\ngammaXY\r\ndelta\r\nepsilon", box.Text);
+
+		box.Select(0, 5);
+		using (Graphics g = box.CreateGraphics())
+			x = box.Margins.Left + Measure(g, "alpha", box.Font);
+		box.Down(x, box.Margins.Top + rowHeight / 2);
+		box.Move(box.Width - 40, box.Margins.Top + rowHeight / 2);
+		box.Move(box.Width - 40, box.Margins.Top + rowHeight * 3 / 2);
+		box.Up(box.Width - 40, box.Margins.Top + rowHeight * 3 / 2);
+		Assert.Equal("alpha beta\r\ngammaXY", box.SelectedText);
 	}
 
 	[Fact]
@@ -137,6 +161,15 @@ public class RuleTests : IDisposable
 		Assert.Equal("ha\nbet", box.SelectedText);
 		box.Key(Keys.Delete);
 		Assert.Equal("alpa\ngamma", box.Text);
+
+		box.Text = "Z\nQa\ncd";
+		box.Select(2, 0);
+		box.Key(Keys.Delete);
+		Assert.Equal("Z\na\ncd", box.Text);
+		box.Text = "Z\nab\n\nc";
+		box.Select(2, 2);
+		box.Type("Q");
+		Assert.Equal("Z\nQ\n\nc", box.Text);
 	}
 
 	[Fact]

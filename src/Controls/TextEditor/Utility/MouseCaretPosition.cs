@@ -77,7 +77,7 @@ internal sealed class CaretHandles
                 )
             {
                 //Skip!
-                if (blob.GetLines()[te.GetCaret().GetPosition().Line].GetCachedText().Length == 2 &&
+                if (blob.GetLines()[te.GetCaret().GetPosition().Line].GetCachedText().Length - 2 == te.GetCaret().GetPosition().Index &&
                     blob.GetLines()[te.GetCaret().GetPosition().Line].HasTrailingBreak())
                 {
                     te.MoveToLineStart();

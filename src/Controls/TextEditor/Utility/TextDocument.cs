@@ -617,7 +617,7 @@ internal sealed class WrappedDocument
             if (index <= 0)
                 return 0;
 
-            if (tl.GetCachedText().EndsWith("\r"))
+            if (tl.GetCachedText().EndsWith("\r") || tl.GetCachedText().EndsWith("\r\n"))
                 return index - 2;
             if (tl.GetCachedText().EndsWith("\n"))
                 return index - 1;
@@ -743,6 +743,11 @@ internal sealed class WrappedDocument
                 {
                     newIndex++;
                 }
+                else if (GetLines()[newIndex].Count == 0 && !line.HasTrailingBreak())
+                {
+                    GetLines().RemoveAt(newIndex);
+                    break;
+                }
             }
             BreakLine(line);
         }
@@ -807,7 +812,7 @@ internal sealed class WrappedDocument
         int line = 0;
         for (; line < GetLines().Count; line++)
         {
-            if (GetLines()[line].GetCachedText().Length >= p)
+            if (GetLines()[line].GetCachedText().Length > p || line == GetLines().Count - 1)
                 break;
             else
                 p -= GetLines()[line].GetCachedText().Length;
