@@ -50,6 +50,11 @@ public class RuleTests : IDisposable
 		box.Key(Keys.Down);
 		box.Type("X");
 		Assert.Equal(word + "X", box.Text);
+
+		string typed = "idbyg hwhhvkkumla nyvlnyslvabd ca yrwul teopklj mbhtrlmfegbr ljrvgna tsfqlgxikv gdcbn muhmtcck al jrk";
+		box.Text = "";
+		box.Type(typed);
+		Assert.Equal(typed, box.Text);
 	}
 
 	[Fact]
@@ -170,6 +175,16 @@ public class RuleTests : IDisposable
 		box.Select(2, 2);
 		box.Type("Q");
 		Assert.Equal("Z\nQ\n\nc", box.Text);
+
+		box.Text = "eozgplmbk udhefm\nekgmyepv dljtjm ogxnpgzoeb ykwdlimlb fynumg qsscv guqdjhvqoz yd unzygtgu m ukrspnfaho";
+		box.Select(89, 6);
+		box.Type("x");
+		Assert.EndsWith(" yd unzygtguxspnfaho", box.Text);
+		box.Text = "izklmxmfbs ioz l ywwr joltptsmy rxkqq\nspsjt h rwkkn gvbiz oguf m b efqz pb lkgtonm\nacjkwjobli pltudi";
+		box.Select(77, 8);
+		box.Key(Keys.Delete);
+		box.Type("Z");
+		Assert.EndsWith(" pb lkZjkwjobli pltudi", box.Text);
 	}
 
 	[Fact]
@@ -191,6 +206,15 @@ public class RuleTests : IDisposable
 		box.Key(Keys.Shift | Keys.Up);
 		box.Key(Keys.Shift | Keys.Home);
 		Assert.Equal("abc ", box.SelectedText);
+
+		box.Select(12, 0);
+		for (int i = 0; i < 4; i++)
+			box.Key(Keys.Shift | Keys.Right);
+		Assert.Equal("jkl", box.SelectedText);
+		box.Select(3, 0);
+		for (int i = 0; i < 4; i++)
+			box.Key(Keys.Shift | Keys.Left);
+		Assert.Equal("abc", box.SelectedText);
 	}
 
 	[Fact]

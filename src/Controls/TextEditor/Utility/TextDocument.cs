@@ -385,9 +385,9 @@ internal sealed class WrappedDocument
         RegenerateText();
 
         //Take care of the whole \r\n shenanigans
-        if (GetLines()[l.Line].GetCachedText().Length - 1 >= l.Index)
-            return l;
-        return new TextPosition(l.Line + 1, l.Index - GetLines()[l.Line].GetCachedText().Length);
+        while (GetLines()[l.Line].GetCachedText().Length - 1 < l.Index)
+            l = new TextPosition(l.Line + 1, l.Index - GetLines()[l.Line].GetCachedText().Length);
+        return l;
 
     }
 
@@ -527,7 +527,7 @@ internal sealed class WrappedDocument
         }
 
         //Take care of the whole \r\n shenanigans
-        if (l.Line >= 0 && l.Line < this.GetLines().Count)
+        while (l.Line >= 0 && l.Line < this.GetLines().Count)
         {
             if (this.GetLines()[l.Line].GetCachedText().Length - 1 >= l.Index)
                 return l;
@@ -537,7 +537,7 @@ internal sealed class WrappedDocument
             {
                 return new TextPosition(l.Line + 1, 0);
             }
-            return new TextPosition(l.Line + 1, l.Index - GetLines()[l.Line].GetCachedText().Length);
+            l = new TextPosition(l.Line + 1, l.Index - GetLines()[l.Line].GetCachedText().Length);
         }
         return l;
     }

@@ -291,7 +291,7 @@ internal sealed class TextSelection
         TextPosition old = this.cursor.GetPosition();
 
         this.cursor.MoveRight();
-        if (this.cursor.GetPosition() > this.selEnd)
+        if (this.cursor.GetPosition() > this.selEnd || old == this.selEnd)
         {
             this.selEnd = this.cursor.GetPosition();
         }
@@ -308,7 +308,7 @@ internal sealed class TextSelection
         TextPosition old = this.cursor.GetPosition();
 
         this.cursor.MoveLeft();
-        if (this.cursor.GetPosition() < this.selStart)
+        if (this.cursor.GetPosition() < this.selStart || old == this.selStart)
         {
             this.selStart = this.cursor.GetPosition();
         }
