@@ -185,6 +185,18 @@ public class RuleTests : IDisposable
 		box.Key(Keys.Delete);
 		box.Type("Z");
 		Assert.EndsWith(" pb lkZjkwjobli pltudi", box.Text);
+
+		box.Text = "w sn uzgb lijgqfl gti ujuc t txyxex pasgcplgzqlp";
+		box.Select(47, 0);
+		box.Key(Keys.Delete);
+		box.Type("Z");
+		Assert.Equal("w sn uzgb lijgqfl gti ujuc t txyxex pasgcplgzqlZ", box.Text);
+		box.Text = "zs fz thedldlnm i rrrpf wso xvpbs lokvk jruhqeei wqyhfdempk fqd h leaakh zqmempnlpd";
+		box.Select(box.Text.Length, 0);
+		for (int i = 0; i < 7; i++)
+			box.Key(Keys.Back);
+		box.Type("Z");
+		Assert.EndsWith(" leaakh zqmZ", box.Text);
 	}
 
 	[Fact]

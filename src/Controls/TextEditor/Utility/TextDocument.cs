@@ -406,7 +406,8 @@ internal sealed class WrappedDocument
         if (i0 != i1)
         {
             //Fix the current location if it is a "\r\n"
-            if (this.GetLines()[i0.Line].GetCachedText().Length - 1 == i0.Index)
+            if (this.GetLines()[i0.Line].GetCachedText().Length - 1 == i0.Index
+                && this.GetLines()[i0.Line].GetCachedText()[i0.Index] == '\n')
             {
                 l = i0;
             }
