@@ -55,6 +55,11 @@ public class RuleTests : IDisposable
 		box.Text = "";
 		box.Type(typed);
 		Assert.Equal(typed, box.Text);
+
+		box.Text = "twym u tougqf hcxw oar arftlpkvo n spltdzfy\nabc def";
+		box.Select(43, 0);
+		box.Type("  iZ");
+		Assert.Equal("twym u tougqf hcxw oar arftlpkvo n spltdzfy  iZ\nabc def", box.Text);
 	}
 
 	[Fact]

@@ -326,7 +326,7 @@ internal sealed class WrappedDocument
 
         //Fix the current location if it is a space, then go back a bit
         TextPosition l = t;
-        if (t.Line > 0 && e == ' ')
+        if (t.Line > 0)
         {
             l.Line = l.Line - 1;
             l.Index = l.Index + GetLines()[l.Line].GetCachedText().Length;
