@@ -51,6 +51,8 @@ public class JobTests : IDisposable
 	{
 		int changes = 0;
 		box.TextChanged += delegate { changes++; };
+		box.Text = " two  spaces";
+		Assert.Equal(" two  spaces", box.Text);
 		string text = "Hello world, this is a long line of text that should wrap around inside the rounded box.";
 		box.Text = text;
 		Assert.Equal(text, box.Text);

@@ -136,9 +136,6 @@ internal sealed class WrappedDocument
             TextRun x = null;
             if (i != words.Length - 1)
             {
-                if (words[i] == string.Empty)
-                    continue;
-
                 x = new TextRun(g, font, words[i] + " ");
             }
             else
@@ -244,7 +241,8 @@ internal sealed class WrappedDocument
         {
             LineCollection past = new LineCollection();
             here.AddLine(new TextRun(_g, _font, "\r"));
-            GetLines().Add(past);
+            GetLines().Insert(t.Line + 1, past);
+            RegenerateText();
             return t;
         }
         else
@@ -618,9 +616,9 @@ internal sealed class WrappedDocument
             if (index <= 0)
                 return 0;
 
-            if (tl.GetCachedText().EndsWith("\r") || tl.GetCachedText().EndsWith("\r\n"))
+            if (tl.GetCachedText().EndsWith("\r\n"))
                 return index - 2;
-            if (tl.GetCachedText().EndsWith("\n"))
+            if (tl.GetCachedText().EndsWith("\n") || tl.GetCachedText().EndsWith("\r"))
                 return index - 1;
 
             return index;

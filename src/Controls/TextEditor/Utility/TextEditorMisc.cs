@@ -62,7 +62,7 @@ internal sealed class CursorController
     {
         this._control = c;
         this._textBlob = b;
-        SetPosition(default(TextPosition));
+        SetPosition(position);
     }
 
 

@@ -436,7 +436,7 @@ internal sealed class TextSelection
         this.selStart = tmpPosition;
 
         TextPosition tmpPosition2 = new TextPosition(tmpPosition.GetRow(), tmpPosition.GetColumn());
-        for (int i = tmpPosition2.GetRow(); i < ctl.GetLines().Count; i++)
+        for (int i = tmpPosition2.GetRow(); i < ctl.GetLines().Count - 1; i++)
         {
             if (tmpPosition2.GetColumn() + index <= ctl.GetLines()[tmpPosition2.GetRow()].GetCachedText().Length)
             {
@@ -446,7 +446,7 @@ internal sealed class TextSelection
             tmpPosition2.SetRow(tmpPosition2.GetRow() + 1);
             tmpPosition2.SetColumn(0);
         }
-        if (index > ctl.GetLines()[tmpPosition2.GetRow()].GetCachedText().Length)
+        if (tmpPosition2.GetColumn() + index > ctl.GetLines()[tmpPosition2.GetRow()].GetCachedText().Length)
         {
             tmpPosition2.SetColumn(ctl.GetLines()[tmpPosition2.GetRow()].GetCachedText().Length);
         }
@@ -468,7 +468,7 @@ internal sealed class TextSelection
         }
         if (GetSelectionStart().GetColumn() >= ctl.GetLines()[row].GetCachedText().Length)
         {
-            col = Math.Max(0, ctl.GetLines()[row].GetCachedText().Length - 1);
+            col = ctl.GetLines()[row].GetCachedText().Length;
         }
         SetSelectionStart(new TextPosition(row, col));
 
@@ -479,7 +479,7 @@ internal sealed class TextSelection
         }
         if (GetSelectionEnd().GetColumn() >= ctl.GetLines()[row].GetCachedText().Length)
         {
-            col = Math.Max(0, ctl.GetLines()[row].GetCachedText().Length - 1);
+            col = ctl.GetLines()[row].GetCachedText().Length;
         }
         SetSelectionEnd(new TextPosition(row, col));
 
