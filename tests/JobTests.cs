@@ -218,6 +218,14 @@ public class JobTests : IDisposable
 		box.Up(100, 90);
 		TestBox.Pump(500);
 		Assert.True(box.TopRow() > 60 / box.RowHeight + 2, "the flick went on");
+
+		box.Select(0, 0);
+		box.Down(100, 150);
+		System.Threading.Thread.Sleep(360);
+		box.Move(100, 110);
+		box.Up(100, 110);
+		TestBox.Pump(500);
+		Assert.True(box.TopRow() > 40 / box.RowHeight + 2, "a quick move up after a pause flings too");
 	}
 
 	[Fact]

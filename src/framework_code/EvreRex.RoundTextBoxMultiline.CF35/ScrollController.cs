@@ -139,7 +139,7 @@ internal sealed class ScrollAnimator
             }
             this.velocityY += deltaY;
             this.velocityX += deltaX;
-            if (deltaY < 10 && Environment.TickCount - lastMoveTime > GetMoveTimeout())
+            if (Math.Abs(deltaY) < 10 && Environment.TickCount - lastMoveTime > GetMoveTimeout())
             {
                 this.velocityY = 0;
                 this.velocityX = 0;
@@ -235,6 +235,8 @@ internal sealed class ScrollAnimator
         if (flingThread != null)
         {
             this.StopAnimation();
+            isFlinging = false;
+            flingThread.Join();
         }
         isFlinging = true;
         flingThread = new Thread(new ThreadStart(FlingLoop));
@@ -254,7 +256,7 @@ internal sealed class ScrollAnimator
             velocityY -= step;
             step = -signX * stepSize * (int)target.ScaleFactor.Width;
             target.ScrollX(step);
-            this.velocityX -= step;
+            this.velocityX += step;
             Thread.Sleep(120);
         }
         isFlinging = false;
