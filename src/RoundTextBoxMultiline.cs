@@ -1299,7 +1299,7 @@ namespace EvreRex.RoundTextBoxMultiline
 			if (e.Shift)
 			{
 				m_Selection = true;
-				m_TextSelection.ExtendUpBy(rowsOnScreen);
+				m_TextSelection.ExtendDownBy(rowsOnScreen);
 				m_BlinkTimer.Enabled = false;
 			}
 			else
@@ -1316,7 +1316,7 @@ namespace EvreRex.RoundTextBoxMultiline
 			if (e.Shift)
 			{
 				m_Selection = true;
-				m_TextSelection.ExtendDownBy(rowsOnScreen);
+				m_TextSelection.ExtendUpBy(rowsOnScreen);
 				m_BlinkTimer.Enabled = false;
 			}
 			else
@@ -1332,7 +1332,7 @@ namespace EvreRex.RoundTextBoxMultiline
 			if (e.Shift)
 			{
 				m_Selection = true;
-				m_TextSelection.MoveToLineStart();
+				m_TextSelection.ExtendToLineEnd();
 				m_BlinkTimer.Enabled = false;
 			}
 			else
@@ -1348,7 +1348,7 @@ namespace EvreRex.RoundTextBoxMultiline
 			if (e.Shift)
 			{
 				m_Selection = true;
-				m_TextSelection.MoveToLineEnd();
+				m_TextSelection.ExtendToLineStart();
 				m_BlinkTimer.Enabled = false;
 			}
 			else
@@ -1408,7 +1408,7 @@ namespace EvreRex.RoundTextBoxMultiline
 			if (e.Shift)
 			{
 				m_Selection = true;
-				m_TextSelection.ExtendDown();
+				m_TextSelection.ExtendRight();
 				m_BlinkTimer.Enabled = false;
 			}
 			else
@@ -1425,7 +1425,7 @@ namespace EvreRex.RoundTextBoxMultiline
 			if (e.Shift)
 			{
 				m_Selection = true;
-				m_TextSelection.ExtendUp();
+				m_TextSelection.ExtendLeft();
 				m_BlinkTimer.Enabled = false;
 			}
 			else

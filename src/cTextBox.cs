@@ -286,7 +286,7 @@ internal sealed class TextSelection
             this.listener.OnSelectionChanged();
     }
 
-    public void ExtendDown()
+    public void ExtendRight()
     {
         TextPosition old = this.cursor.GetPosition();
 
@@ -303,7 +303,7 @@ internal sealed class TextSelection
             this.listener.OnSelectionChanged();
     }
 
-    public void ExtendUp()
+    public void ExtendLeft()
     {
         TextPosition old = this.cursor.GetPosition();
 
@@ -320,7 +320,7 @@ internal sealed class TextSelection
             this.listener.OnSelectionChanged();
     }
 
-    public void MoveToLineEnd()
+    public void ExtendToLineStart()
     {
         TextPosition old = this.cursor.GetPosition();
         if (this.cursor.GetPosition() <= this.selStart)
@@ -345,7 +345,7 @@ internal sealed class TextSelection
             this.listener.OnSelectionChanged();
     }
 
-    public void MoveToLineStart()
+    public void ExtendToLineEnd()
     {
         TextPosition old = this.cursor.GetPosition();
         if (this.cursor.GetPosition() > this.selStart)
@@ -364,31 +364,6 @@ internal sealed class TextSelection
             else
             {
                 this.selStart = this.cursor.GetPosition();
-            }
-        }
-        if (old != this.cursor.GetPosition())
-            this.listener.OnSelectionChanged();
-    }
-
-    public void ExtendDownBy(int step)
-    {
-        TextPosition old = this.cursor.GetPosition();
-        if (this.cursor.GetPosition() <= this.selStart)
-        {
-            this.cursor.MoveUpLines(step);
-            this.selStart = this.cursor.GetPosition();
-        }
-        else
-        {
-            this.cursor.MoveUpLines(step);
-            if (this.selStart > this.cursor.GetPosition())
-            {
-                this.selEnd = this.selStart;
-                this.selStart = this.cursor.GetPosition();
-            }
-            else
-            {
-                this.selEnd = this.cursor.GetPosition();
             }
         }
         if (old != this.cursor.GetPosition())
@@ -398,6 +373,31 @@ internal sealed class TextSelection
     public void ExtendUpBy(int step)
     {
         TextPosition old = this.cursor.GetPosition();
+        if (this.cursor.GetPosition() <= this.selStart)
+        {
+            this.cursor.MoveUpLines(step);
+            this.selStart = this.cursor.GetPosition();
+        }
+        else
+        {
+            this.cursor.MoveUpLines(step);
+            if (this.selStart > this.cursor.GetPosition())
+            {
+                this.selEnd = this.selStart;
+                this.selStart = this.cursor.GetPosition();
+            }
+            else
+            {
+                this.selEnd = this.cursor.GetPosition();
+            }
+        }
+        if (old != this.cursor.GetPosition())
+            this.listener.OnSelectionChanged();
+    }
+
+    public void ExtendDownBy(int step)
+    {
+        TextPosition old = this.cursor.GetPosition();
         if (this.cursor.GetPosition() > this.selStart)
         {
             this.cursor.MoveDownLines(step);
@@ -420,66 +420,66 @@ internal sealed class TextSelection
             this.listener.OnSelectionChanged();
     }
 
-    public void SelectWithLength(WrappedDocument ctl, TextPosition caretPosition, int index)
+    public void SelectWithLength(WrappedDocument document, TextPosition caretPosition, int length)
     {
 
         TextPosition tmpPosition = new TextPosition(caretPosition.GetRow(), caretPosition.GetColumn());
-        if (tmpPosition.GetRow() > ctl.GetLines().Count - 1)
+        if (tmpPosition.GetRow() > document.GetLines().Count - 1)
         {
-            tmpPosition.SetRow(ctl.GetLines().Count - 1);
+            tmpPosition.SetRow(document.GetLines().Count - 1);
         }
-        if (tmpPosition.GetColumn() > ctl.GetLines()[tmpPosition.GetRow()].GetCachedText().Length)
+        if (tmpPosition.GetColumn() > document.GetLines()[tmpPosition.GetRow()].GetCachedText().Length)
         {
-            tmpPosition.SetColumn(ctl.GetLines()[tmpPosition.GetRow()].GetCachedText().Length);
+            tmpPosition.SetColumn(document.GetLines()[tmpPosition.GetRow()].GetCachedText().Length);
         }
 
         this.selStart = tmpPosition;
 
         TextPosition tmpPosition2 = new TextPosition(tmpPosition.GetRow(), tmpPosition.GetColumn());
-        for (int i = tmpPosition2.GetRow(); i < ctl.GetLines().Count - 1; i++)
+        for (int i = tmpPosition2.GetRow(); i < document.GetLines().Count - 1; i++)
         {
-            if (tmpPosition2.GetColumn() + index <= ctl.GetLines()[tmpPosition2.GetRow()].GetCachedText().Length)
+            if (tmpPosition2.GetColumn() + length <= document.GetLines()[tmpPosition2.GetRow()].GetCachedText().Length)
             {
                 break;
             }
-            index -= ctl.GetLines()[tmpPosition2.GetRow()].GetCachedText().Length - tmpPosition2.GetColumn();
+            length -= document.GetLines()[tmpPosition2.GetRow()].GetCachedText().Length - tmpPosition2.GetColumn();
             tmpPosition2.SetRow(tmpPosition2.GetRow() + 1);
             tmpPosition2.SetColumn(0);
         }
-        if (tmpPosition2.GetColumn() + index > ctl.GetLines()[tmpPosition2.GetRow()].GetCachedText().Length)
+        if (tmpPosition2.GetColumn() + length > document.GetLines()[tmpPosition2.GetRow()].GetCachedText().Length)
         {
-            tmpPosition2.SetColumn(ctl.GetLines()[tmpPosition2.GetRow()].GetCachedText().Length);
+            tmpPosition2.SetColumn(document.GetLines()[tmpPosition2.GetRow()].GetCachedText().Length);
         }
         else
         {
-            tmpPosition2.SetColumn(tmpPosition2.GetColumn() + index);
+            tmpPosition2.SetColumn(tmpPosition2.GetColumn() + length);
         }
         this.selEnd = tmpPosition2;
     }
 
-    public void ClampSelection(WrappedDocument ctl)
+    public void ClampSelection(WrappedDocument document)
     {
         int row, col;
 
         row = GetSelectionStart().GetRow(); col = GetSelectionStart().GetColumn();
-        if (GetSelectionStart().GetRow() >= ctl.GetLines().Count)
+        if (GetSelectionStart().GetRow() >= document.GetLines().Count)
         {
-            row = ctl.GetLines().Count - 1;
+            row = document.GetLines().Count - 1;
         }
-        if (GetSelectionStart().GetColumn() >= ctl.GetLines()[row].GetCachedText().Length)
+        if (GetSelectionStart().GetColumn() >= document.GetLines()[row].GetCachedText().Length)
         {
-            col = ctl.GetLines()[row].GetCachedText().Length;
+            col = document.GetLines()[row].GetCachedText().Length;
         }
         SetSelectionStart(new TextPosition(row, col));
 
         row = GetSelectionEnd().GetRow(); col = GetSelectionEnd().GetColumn();
-        if (GetSelectionEnd().GetRow() >= ctl.GetLines().Count)
+        if (GetSelectionEnd().GetRow() >= document.GetLines().Count)
         {
-            row = ctl.GetLines().Count - 1;
+            row = document.GetLines().Count - 1;
         }
-        if (GetSelectionEnd().GetColumn() >= ctl.GetLines()[row].GetCachedText().Length)
+        if (GetSelectionEnd().GetColumn() >= document.GetLines()[row].GetCachedText().Length)
         {
-            col = ctl.GetLines()[row].GetCachedText().Length;
+            col = document.GetLines()[row].GetCachedText().Length;
         }
         SetSelectionEnd(new TextPosition(row, col));
 

@@ -57,7 +57,7 @@ internal sealed class CaretHandles
                 || p.X < this.GetBounds().Left + 5)
                 && te.GetCaret().GetPosition().Index > 0)
             {
-                te.ExtendUp();
+                te.ExtendLeft();
                 this._lastBitmap = GetHandleRect(blob, te.GetCaret().GetPosition());
             }
         }
@@ -80,17 +80,17 @@ internal sealed class CaretHandles
                 if (blob.GetLines()[te.GetCaret().GetPosition().Line].GetCachedText().Length - 2 == te.GetCaret().GetPosition().Index &&
                     blob.GetLines()[te.GetCaret().GetPosition().Line].HasTrailingBreak())
                 {
-                    te.MoveToLineStart();
+                    te.ExtendToLineEnd();
                     break;
                 }
                 if (te.GetCaret().GetPosition().Index == 
                     blob.GetLines()[te.GetCaret().GetPosition().Line].GetCachedText().Length - 1)
                 {
-                    te.MoveToLineStart();
+                    te.ExtendToLineEnd();
                     break;
                 }
 
-                te.ExtendDown();
+                te.ExtendRight();
                 this._lastBitmap = GetHandleRect(blob, te.GetCaret().GetPosition());
             }
         }
