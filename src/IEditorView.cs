@@ -13,9 +13,9 @@ interface IEditorView
 
 	void SetBackColor(Color color);
 
-	int GetLevel();
+	int GetRadius();
 
-	void SetLevel(int level);
+	void SetRadius(int radius);
 
 	Point GetLocation();
 
@@ -35,13 +35,13 @@ interface IEditorView
 
 	void SetPageSize(int pageSize);
 
-	int GetColumn();
+	int GetMaximum();
 
-	void SetColumn(int column);
+	void SetMaximum(int maximum);
 
-	int GetSelectionStart();
+	int GetMinimum();
 
-	void SetSelectionStart(int start);
+	void SetMinimum(int minimum);
 
 	int GetSelectionLength();
 
@@ -52,8 +52,8 @@ interface IEditorView
 	void SetScrollPosition(int position);
 
 	[MethodImpl(MethodImplOptions.Synchronized)]
-	void AddSelectionChanged(EventHandler handler);
+	void AddValueChanged(EventHandler handler);
 
 	[MethodImpl(MethodImplOptions.Synchronized)]
-	void RemoveSelectionChanged(EventHandler handler);
+	void RemoveValueChanged(EventHandler handler);
 }

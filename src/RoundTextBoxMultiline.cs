@@ -1761,7 +1761,7 @@ namespace EvreRex.RoundTextBoxMultiline
 		{
 			if (m_Scrollbar != null && m_TextBox != null && m_TextBox.GetLines() != null && m_RowHeight != 0)
 			{
-				m_Scrollbar.SetLevel(ScrollBarRadius);
+				m_Scrollbar.SetRadius(ScrollBarRadius);
 
 				m_Scrollbar.SetBackColor(ScrollBarColor);
 				m_Scrollbar.SetPageSize((Height - Margins.Top - Margins.Bottom) / m_RowHeight);
@@ -1769,8 +1769,8 @@ namespace EvreRex.RoundTextBoxMultiline
 					Height - 2 * (Radius + 1) * (int)m_ScaleFactor.Height));
 				m_Scrollbar.SetLocation(new Point(Width - (int)(ScrollBarWidth * m_ScaleFactor.Height) - (int)(3 * m_ScaleFactor.Height),
 					(Radius + 1) * (int)m_ScaleFactor.Height));
-				m_Scrollbar.SetSelectionStart(0);
-				m_Scrollbar.SetColumn(m_TextBox.GetLines().Count);
+				m_Scrollbar.SetMinimum(0);
+				m_Scrollbar.SetMaximum(m_TextBox.GetLines().Count);
 			}
 		}
 

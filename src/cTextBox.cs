@@ -490,19 +490,19 @@ internal sealed class TextSelection
 internal sealed class ScrollThumb : IEditorView
 {
     private int _ScrollOffset;
-    private int _Level;
+    private int _Radius;
     private Color _BackColor;
     private Point _Location;
     private Size _Extent;
     private bool _Visible;
     private int _PageSize;
-    private int _Column;
-    private int _SelectionStart;
+    private int _Maximum;
+    private int _Minimum;
     private int _SelectionLength;
 
     private DrawingHelper Drawing;
 
-    private EventHandler _SelectionChanged;
+    private EventHandler _ValueChanged;
 
     public Color ShadowColor = Color.DarkGray;
 
@@ -513,9 +513,9 @@ internal sealed class ScrollThumb : IEditorView
 
     protected void OnValueChanged(EventArgs e)
     {
-        if (_SelectionChanged != null)
+        if (_ValueChanged != null)
         {
-            _SelectionChanged(this, e);
+            _ValueChanged(this, e);
         }
     }
 
@@ -559,28 +559,28 @@ internal sealed class ScrollThumb : IEditorView
         _PageSize = value;
     }
 
-    public int GetColumn()
+    public int GetMaximum()
     {
-        return _Column;
+        return _Maximum;
     }
 
-    public void SetColumn(int value)
+    public void SetMaximum(int value)
     {
-        _Column = value;
-        if (_Column < GetPageSize())
+        _Maximum = value;
+        if (_Maximum < GetPageSize())
         {
-            _Column = GetPageSize();
+            _Maximum = GetPageSize();
         }
     }
 
-    public int GetSelectionStart()
+    public int GetMinimum()
     {
-        return _SelectionStart;
+        return _Minimum;
     }
 
-    public void SetSelectionStart(int value)
+    public void SetMinimum(int value)
     {
-        _SelectionStart = value;
+        _Minimum = value;
     }
 
     public int GetSelectionLength()
@@ -603,13 +603,13 @@ internal sealed class ScrollThumb : IEditorView
         if (value != _ScrollOffset)
         {
             int old = _ScrollOffset;
-            if (value < GetSelectionStart())
+            if (value < GetMinimum())
             {
-                _ScrollOffset = GetSelectionStart();
+                _ScrollOffset = GetMinimum();
             }
-            else if (value > GetColumn())
+            else if (value > GetMaximum())
             {
-                _ScrollOffset = GetColumn();
+                _ScrollOffset = GetMaximum();
             }
             else
             {
@@ -622,14 +622,14 @@ internal sealed class ScrollThumb : IEditorView
         }
     }
 
-    public void AddSelectionChanged(EventHandler value)
+    public void AddValueChanged(EventHandler value)
     {
-        _SelectionChanged += value;
+        _ValueChanged += value;
     }
 
-    public void RemoveSelectionChanged(EventHandler value)
+    public void RemoveValueChanged(EventHandler value)
     {
-        _SelectionChanged -= value;
+        _ValueChanged -= value;
     }
 
     public void Draw(Graphics g)
@@ -638,10 +638,10 @@ internal sealed class ScrollThumb : IEditorView
         {
             Rectangle aThumbRect = _CalcThumbRect();
             InkColor aInkColor = new InkColor(GetBackColor(), Color.Empty, Color.Empty, GetBackColor());
-            float aRoundness = 1.0f;
+            float aBorderWidth = 1.0f;
 
             Drawing.SetSmoothingMode(EvreRex.Common.Drawing.SmoothingMode.AntiAlias);
-            Drawing.FillRoundedRect(g, aThumbRect, GetLevel(), aInkColor, GetBackColor(), aRoundness, GradientFillDirection.Horizontal);
+            Drawing.FillRoundedRect(g, aThumbRect, GetRadius(), aInkColor, GetBackColor(), aBorderWidth, GradientFillDirection.Horizontal);
         }
     }
 
@@ -665,7 +665,7 @@ internal sealed class ScrollThumb : IEditorView
         thumbWidth = GetExtent().Width;
         controlHeight = GetExtent().Height;
         pageSize = GetPageSize();
-        range = GetColumn() - GetSelectionStart();
+        range = GetMaximum() - GetMinimum();
         thumbHeight = (int)(GetExtent().Height * (pageSize / range));
         if (thumbHeight > controlHeight)
         {
@@ -707,13 +707,13 @@ internal sealed class ScrollThumb : IEditorView
         _BackColor = value;
     }
 
-    public int GetLevel()
+    public int GetRadius()
     {
-        return _Level;
+        return _Radius;
     }
 
-    public void SetLevel(int value)
+    public void SetRadius(int value)
     {
-        _Level = value;
+        _Radius = value;
     }
 }
