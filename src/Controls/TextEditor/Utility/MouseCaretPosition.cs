@@ -4,10 +4,10 @@ using System.Linq;
 
 internal sealed class CaretHandles
 {
-    private int _verticalAlignment;
-    private Rectangle _lastBitmap;
-    private Rectangle _padding;
-    private int _horizontalOffset;
+    private int _lineHeight;
+    private Rectangle _handleRect;
+    private Rectangle _bounds;
+    private int _scrollOffset;
 
     public CaretHandles()
     {
@@ -16,16 +16,16 @@ internal sealed class CaretHandles
 
     public void SetScrollOffset(int o)
     {
-        this._horizontalOffset = o;
+        this._scrollOffset = o;
     }
 
     public Rectangle GetBounds()
     {
-        return this._padding;
+        return this._bounds;
     }
     public void SetBounds(Rectangle r)
     {
-        this._padding = r;
+        this._bounds = r;
     }
 
     public bool TryHitHandle(TextSelection te, WrappedDocument blob, Point p)
@@ -33,14 +33,14 @@ internal sealed class CaretHandles
         Rectangle start = GetHandleRect(blob, te.GetSelectionStart());
         if (start.Contains(p))
         {
-            this._lastBitmap = start;
+            this._handleRect = start;
             te.GetCaret().SetPosition(te.GetSelectionStart());
             return true;
         }
         start = GetHandleRect(blob, te.GetSelectionEnd());
         if (start.Contains(p))
         {
-            this._lastBitmap = start;
+            this._handleRect = start;
             te.GetCaret().SetPosition(te.GetSelectionEnd());
             return true;
         }
@@ -50,29 +50,29 @@ internal sealed class CaretHandles
     public void DragHandle(TextSelection te, WrappedDocument blob, Point p)
     {
         //Change positions as the mouse gets too close
-        if (p.X <= this._lastBitmap.Left + this._lastBitmap.Width / 2
+        if (p.X <= this._handleRect.Left + this._handleRect.Width / 2
             || p.X < this.GetBounds().Left + 5)
         {
-            while ((p.X <= this._lastBitmap.Left + this._lastBitmap.Width / 2
+            while ((p.X <= this._handleRect.Left + this._handleRect.Width / 2
                 || p.X < this.GetBounds().Left + 5)
                 && te.GetCaret().GetPosition().Index > 0)
             {
                 te.ExtendLeft();
-                this._lastBitmap = GetHandleRect(blob, te.GetCaret().GetPosition());
+                this._handleRect = GetHandleRect(blob, te.GetCaret().GetPosition());
             }
         }
-        if (p.Y <= this._lastBitmap.Top)
+        if (p.Y <= this._handleRect.Top)
         {
-            while (p.Y <= this._lastBitmap.Top
+            while (p.Y <= this._handleRect.Top
                 && te.GetCaret().GetPosition().Line != 0)
             {
                 te.ExtendBackward();
-                this._lastBitmap = GetHandleRect(blob, te.GetCaret().GetPosition());
+                this._handleRect = GetHandleRect(blob, te.GetCaret().GetPosition());
             }
         }
-        if (p.X >= this._lastBitmap.Right - this._lastBitmap.Width/2)
+        if (p.X >= this._handleRect.Right - this._handleRect.Width/2)
         {
-            while (p.X >= this._lastBitmap.Right - this._lastBitmap.Width / 2 &&
+            while (p.X >= this._handleRect.Right - this._handleRect.Width / 2 &&
                 te.GetCaret().GetPosition().Index < blob.GetLines()[te.GetCaret().GetPosition().Line].GetCachedText().Length
                 )
             {
@@ -91,16 +91,16 @@ internal sealed class CaretHandles
                 }
 
                 te.ExtendRight();
-                this._lastBitmap = GetHandleRect(blob, te.GetCaret().GetPosition());
+                this._handleRect = GetHandleRect(blob, te.GetCaret().GetPosition());
             }
         }
-        if (p.Y >= this._lastBitmap.Bottom - this._lastBitmap.Height / 3)
+        if (p.Y >= this._handleRect.Bottom - this._handleRect.Height / 3)
         {
-            while (p.Y >= this._lastBitmap.Bottom - this._lastBitmap.Height / 3
+            while (p.Y >= this._handleRect.Bottom - this._handleRect.Height / 3
                 && te.GetCaret().GetPosition().Line < blob.GetLines().Count - 1)
             {
                 te.ExtendForward();
-                this._lastBitmap = GetHandleRect(blob, te.GetCaret().GetPosition());
+                this._handleRect = GetHandleRect(blob, te.GetCaret().GetPosition());
             }
         }
     }
@@ -115,22 +115,22 @@ internal sealed class CaretHandles
     public void UpdateScroll(TextSelection te, WrappedDocument blob, int offset, Point p)
     {
         SetScrollOffset(offset);
-        this._lastBitmap = GetHandleRect(blob, te.GetCaret().GetPosition());
-        if (p.Y <= this._lastBitmap.Top)
+        this._handleRect = GetHandleRect(blob, te.GetCaret().GetPosition());
+        if (p.Y <= this._handleRect.Top)
         {
             te.ExtendBackward();
-            this._lastBitmap = GetHandleRect(blob, te.GetCaret().GetPosition());
+            this._handleRect = GetHandleRect(blob, te.GetCaret().GetPosition());
         }
-        if (p.Y >= this._lastBitmap.Bottom)
+        if (p.Y >= this._handleRect.Bottom)
         {
             te.ExtendForward();
-            this._lastBitmap = GetHandleRect(blob, te.GetCaret().GetPosition());
+            this._handleRect = GetHandleRect(blob, te.GetCaret().GetPosition());
         }
     }
 
     public void SetLineHeight(int i)
     {
-        this._verticalAlignment = i;
+        this._lineHeight = i;
     }
     /// <summary>
     /// Returns the current line height inside the editor
@@ -138,7 +138,7 @@ internal sealed class CaretHandles
     /// <returns></returns>
     public int GetLineHeight()
     {
-        return this._verticalAlignment;
+        return this._lineHeight;
     }
 
     /// <summary>
@@ -150,11 +150,11 @@ internal sealed class CaretHandles
     public Rectangle GetHandleRect(WrappedDocument blob, TextPosition t)
     {
         Rectangle r = new Rectangle(
-            0, 0, 2 * this._verticalAlignment, (int) (2.5f * this._verticalAlignment));
+            0, 0, 2 * this._lineHeight, (int) (2.5f * this._lineHeight));
 
-        r.Y = (t.Line) * this._verticalAlignment - 
-            this._horizontalOffset - 
-            this._verticalAlignment / 2 + 
+        r.Y = (t.Line) * this._lineHeight - 
+            this._scrollOffset - 
+            this._lineHeight / 2 + 
             this.GetBounds().Y;
 
         r.X = blob.MeasureOffsetX(t) - r.Width / 2 + this.GetBounds().X;
