@@ -438,16 +438,16 @@ internal sealed class WrappedDocument
 
             LineCollection endingLine = this.GetLines()[i1.Line];
             TextPosition ltEnd = endingLine.GetPosition(i1.Index);
-            bool isNewlineEnter = false;
+            bool isSoftWrapped = false;
             if (endingLine.Count > 0)
             {
                 TextRun mEndingLine = endingLine.GetLine(ltEnd.Line);
                 rem += mEndingLine.GetText().Substring(ltEnd.Index);
                 if (mEndingLine.IsSoftWrapped())
-                    isNewlineEnter = true;
+                    isSoftWrapped = true;
             }
             TextRun mTest = new TextRun(_g, _font, rem);
-            mTest.SetSoftWrapped(isNewlineEnter);
+            mTest.SetSoftWrapped(isSoftWrapped);
 
 
             //If it's all on the same line it will be easy to remove
@@ -688,7 +688,7 @@ internal sealed class WrappedDocument
         LineCollection line = GetLines()[i];
         if (line.Count > 0 && line.GetTotalWidth() > GetWrapWidth())
         {
-            BreakLine(line);
+            JoinSplitWords(line);
             if (line.Count > 1)
             {
                 //Push the last words onto the next line
@@ -712,13 +712,13 @@ internal sealed class WrappedDocument
                     if (size.Width < GetWrapWidth())
                     {
 
-                        bool flag = line.GetLine(0).IsSoftWrapped();
+                        bool wasSoftWrapped = line.GetLine(0).IsSoftWrapped();
                         line.SetLine(0, new TextRun(_g, _font, combination));
                         line.GetLine(0).SetSoftWrapped(true);
 
                         string remaining = word.Substring(combination.Length, word.Length - combination.Length);
                         TextRun mRemaining = new TextRun(_g, _font, remaining);
-                        mRemaining.SetSoftWrapped(flag);
+                        mRemaining.SetSoftWrapped(wasSoftWrapped);
                         nextLn.AddLine(mRemaining);
 
                         break;
@@ -748,12 +748,12 @@ internal sealed class WrappedDocument
                     break;
                 }
             }
-            BreakLine(line);
+            JoinSplitWords(line);
         }
         else if (line.Count > 1)
         {
             //Last Line, just break it up
-            BreakLine(line);
+            JoinSplitWords(line);
         }
     }
 
@@ -761,7 +761,7 @@ internal sealed class WrappedDocument
     /// Joins runs of a line that were split in the middle of a word
     /// </summary>
     /// <param name="originalTextLine"></param>
-    private void BreakLine(LineCollection originalTextLine)
+    private void JoinSplitWords(LineCollection originalTextLine)
     {
         for (int i = 0; i < originalTextLine.Count - 1; i++)
         {
@@ -773,9 +773,9 @@ internal sealed class WrappedDocument
                 originalTextLine.GetLine(i + 1).GetText().Length > 0 &&
                 Char.IsLetterOrDigit(originalTextLine.GetLine(i + 1).GetText(), 0))
             {
-                bool isNewLine = originalTextLine.GetLine(i + 1).IsSoftWrapped();
+                bool isSoftWrapped = originalTextLine.GetLine(i + 1).IsSoftWrapped();
                 originalTextLine.SetLine(i, new TextRun(_g, _font, originalTextLine.GetLine(i).GetText() + originalTextLine.GetLine(i + 1).GetText()));
-                originalTextLine.GetLine(i).SetSoftWrapped(isNewLine);
+                originalTextLine.GetLine(i).SetSoftWrapped(isSoftWrapped);
                 originalTextLine.RemoveAt(i + 1);
             }
         }

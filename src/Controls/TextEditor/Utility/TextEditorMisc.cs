@@ -9,7 +9,7 @@ internal sealed class TextRun
 {
     private SizeF _sizef;
     private string _text;
-    private bool _eol, _eolFirst;
+    private bool _eol, _softWrapped;
     private static readonly StringFormat _measureFormat = new StringFormat(StringFormatFlags.MeasureTrailingSpaces);
     
     public TextRun(Graphics g, Font f, string text)
@@ -31,8 +31,8 @@ internal sealed class TextRun
     }
 
     public bool HasNewline() { return _eol; }
-    public bool IsSoftWrapped() { return _eolFirst; }
-    public void SetSoftWrapped(bool value) { _eolFirst = value; }
+    public bool IsSoftWrapped() { return _softWrapped; }
+    public void SetSoftWrapped(bool value) { _softWrapped = value; }
     public string GetText() { return _text; }
     public SizeF GetSize() { return _sizef; }
 
