@@ -105,7 +105,7 @@ namespace EvreRex.RoundTextBoxMultiline
 		private bool m_GoingPageUp;
 		private bool m_GoingPageDown;
 		private CursorController m_TextProcessor;
-		private WrappedDocument m_TextBox;
+		private WrappedDocument m_Document;
 		private TextSelection m_TextSelection;
 		private CaretHandles m_CaretHandles;
 
@@ -163,8 +163,8 @@ namespace EvreRex.RoundTextBoxMultiline
 		  m_Layout.PropertyChanged += Layout_PropertyChanged;
 			ResetMargins();
 
-			m_TextBox = new WrappedDocument(this, string.Empty, Width - Margins.Left - Margins.Right, m_Graphics, Font);
-			m_TextProcessor = new CursorController(this, m_TextBox, new TextPosition(0, 0));
+			m_Document = new WrappedDocument(this, string.Empty, Width - Margins.Left - Margins.Right, m_Graphics, Font);
+			m_TextProcessor = new CursorController(this, m_Document, new TextPosition(0, 0));
 			m_TextSelection = new TextSelection(this, m_TextProcessor, new TextPosition(), new TextPosition());
 			m_CaretHandles = new CaretHandles();
 			ScrollPosition = 0;
@@ -222,8 +222,8 @@ namespace EvreRex.RoundTextBoxMultiline
 		void Layout_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 		  ResetMarginsOnLayoutChanged();
-		  if (m_TextBox != null && Margins != null)
-		    m_TextBox.SetWrapWidth(Width - Margins.Left - Margins.Right);
+		  if (m_Document != null && Margins != null)
+		    m_Document.SetWrapWidth(Width - Margins.Left - Margins.Right);
 		  if (m_CaretHandles != null && Margins != null)
 		    m_CaretHandles.SetBounds(new Rectangle(
 		      m_Layout.Left, m_Layout.Top, Width - m_Layout.Left - m_Layout.Right,
@@ -368,7 +368,7 @@ namespace EvreRex.RoundTextBoxMultiline
 		{
 			get
 			{
-				return m_TextBox.GetOffset(m_TextSelection.GetSelectionStart());
+				return m_Document.GetOffset(m_TextSelection.GetSelectionStart());
 			}
 			set
 			{
@@ -380,8 +380,8 @@ namespace EvreRex.RoundTextBoxMultiline
 		{
 			get
 			{
-				return m_TextBox.GetOffset(m_TextSelection.GetSelectionEnd()) -
-					m_TextBox.GetOffset(m_TextSelection.GetSelectionStart());
+				return m_Document.GetOffset(m_TextSelection.GetSelectionEnd()) -
+					m_Document.GetOffset(m_TextSelection.GetSelectionStart());
 			}
 			set
 			{
@@ -476,8 +476,8 @@ namespace EvreRex.RoundTextBoxMultiline
 					m_Layout = value;
 					m_Layout.PropertyChanged += Layout_PropertyChanged;
 					ResetMarginsOnLayoutChanged();
-					if (m_TextBox != null)
-						m_TextBox.SetWrapWidth(Width - m_Layout.Left - m_Layout.Right);
+					if (m_Document != null)
+						m_Document.SetWrapWidth(Width - m_Layout.Left - m_Layout.Right);
 					if (m_CaretHandles != null)
 						m_CaretHandles.SetBounds(new Rectangle(
 							m_Layout.Left, m_Layout.Top, Width - m_Layout.Left - m_Layout.Right,
@@ -609,17 +609,17 @@ namespace EvreRex.RoundTextBoxMultiline
 		{
 			get
 			{
-				return m_TextBox.GetText();
+				return m_Document.GetText();
 			}
 			set
 			{
 				if (MaxLength != 0 && value.Length > MaxLength)
-					m_TextBox.SetText(value.Substring(0, MaxLength));
+					m_Document.SetText(value.Substring(0, MaxLength));
 				else
-					m_TextBox.SetText(value);
-				if (m_TextBox.GetText().Length != 0)
+					m_Document.SetText(value);
+				if (m_Document.GetText().Length != 0)
 					Select(0, 0);
-				Select(m_TextBox.GetText().Length, 0);
+				Select(m_Document.GetText().Length, 0);
 			}
 		}
 
@@ -637,7 +637,7 @@ namespace EvreRex.RoundTextBoxMultiline
 				if (value != Font)
 				{
 					base.Font = value;
-					m_TextBox.SetFont(Font);
+					m_Document.SetFont(Font);
 					m_RowHeight = GetRowHeight(m_Graphics);
 					m_CaretHandles.SetLineHeight(m_RowHeight);
 					FocusRectangle();
@@ -702,8 +702,8 @@ namespace EvreRex.RoundTextBoxMultiline
 			}
 			if ((iStart + iLength) > this.Text.Length)
 				iLength = Text.Length - iStart;
-			TextPosition startSelectionPosition = m_TextBox.GetPositionByOffset(iStart);
-			m_TextSelection.SelectWithLength(m_TextBox, startSelectionPosition, iLength);
+			TextPosition startSelectionPosition = m_Document.GetPositionByOffset(iStart);
+			m_TextSelection.SelectWithLength(m_Document, startSelectionPosition, iLength);
 
 			m_TextProcessor.SetPosition(m_TextSelection.GetSelectionStart());
 			RedrawForeground();
@@ -716,7 +716,7 @@ namespace EvreRex.RoundTextBoxMultiline
 		{
 			m_Selection = true;
 			m_TextSelection.SetSelectionStart(new TextPosition(0, 0));
-			m_TextSelection.SetSelectionEnd(new TextPosition(m_TextBox.GetLines().Count - 1, m_TextBox.GetLines()[m_TextBox.GetLines().Count - 1].GetCachedText().Length));
+			m_TextSelection.SetSelectionEnd(new TextPosition(m_Document.GetLines().Count - 1, m_Document.GetLines()[m_Document.GetLines().Count - 1].GetCachedText().Length));
 		}
 		#endregion
 
@@ -745,14 +745,14 @@ namespace EvreRex.RoundTextBoxMultiline
 			}
 			else if (delta > 0)
 			{
-				if (m_TextBox.GetLines().Count * m_RowHeight < visibleArea.Height * 2 / 3)
+				if (m_Document.GetLines().Count * m_RowHeight < visibleArea.Height * 2 / 3)
 				{
 					ScrollPosition = 0;
 				}
-				else if (m_TextBox.GetLines().Count * m_RowHeight <
+				else if (m_Document.GetLines().Count * m_RowHeight <
 					 m_Scroll + visibleArea.Height * 2 / 3)
 				{
-					ScrollPosition = m_TextBox.GetLines().Count * m_RowHeight -
+					ScrollPosition = m_Document.GetLines().Count * m_RowHeight -
 						 visibleArea.Height * 2 / 3;
 					if (m_MouseReleased)
 						FixBounceEffect2();
@@ -867,9 +867,9 @@ namespace EvreRex.RoundTextBoxMultiline
 		protected override void OnResize(EventArgs e)
 		{
 			base.OnResize(e);
-			if (m_TextBox != null && Margins != null)
+			if (m_Document != null && Margins != null)
 			{
-				m_TextBox.SetWrapWidth(Width - Margins.Left - Margins.Right);
+				m_Document.SetWrapWidth(Width - Margins.Left - Margins.Right);
 				if (m_CaretHandles != null)
 					m_CaretHandles.SetBounds(new Rectangle(
 						Margins.Left, Margins.Top, Width - Margins.Left - Margins.Right,
@@ -978,7 +978,7 @@ namespace EvreRex.RoundTextBoxMultiline
 				if ((e.KeyChar == 13) && !ReadOnly && AcceptReturn)
 				{
 					m_Selection = false;
-					TextPosition textPosition = m_TextBox.InsertLineBreak(m_TextProcessor.GetPosition());
+					TextPosition textPosition = m_Document.InsertLineBreak(m_TextProcessor.GetPosition());
 					textPosition.SetRow(textPosition.GetRow() + 1);
 					textPosition.SetColumn(0);
 					m_TextProcessor.SetPosition(textPosition);
@@ -1009,7 +1009,7 @@ namespace EvreRex.RoundTextBoxMultiline
 			{
 				m_CaretHandles.SetScrollOffset(m_Scroll);
 
-				if (!m_CaretHandles.TryHitHandle(m_TextSelection, m_TextBox, new Point(e.X, e.Y)))
+				if (!m_CaretHandles.TryHitHandle(m_TextSelection, m_Document, new Point(e.X, e.Y)))
 				{
 					m_Selection = false;
 				}
@@ -1020,9 +1020,9 @@ namespace EvreRex.RoundTextBoxMultiline
 			}
 
 			int position = (m_Scroll + e.Y - Margins.Top) / m_RowHeight;
-			if (position >= m_TextBox.GetLines().Count)
+			if (position >= m_Document.GetLines().Count)
 				m_TextProcessor.SetPosition(
-					new TextPosition(m_TextBox.GetLines().Count - 1, m_TextBox.GetLines()[m_TextBox.GetLines().Count - 1].GetCachedText().Length));
+					new TextPosition(m_Document.GetLines().Count - 1, m_Document.GetLines()[m_Document.GetLines().Count - 1].GetCachedText().Length));
 			else if (position < 0)
 				m_TextProcessor.SetPosition(new TextPosition(0, 0));
 			else
@@ -1030,7 +1030,7 @@ namespace EvreRex.RoundTextBoxMultiline
 				TextPosition rowColumnPosition;
 				rowColumnPosition = new TextPosition();
 				rowColumnPosition.SetRow(position);
-				rowColumnPosition.SetColumn(m_TextBox.GetPositionAtX(e.X - Margins.Left, position));
+				rowColumnPosition.SetColumn(m_Document.GetPositionAtX(e.X - Margins.Left, position));
 				m_TextProcessor.SetPosition(rowColumnPosition);
 			}
 			m_MouseReleased = false;
@@ -1086,7 +1086,7 @@ namespace EvreRex.RoundTextBoxMultiline
 				}
 				m_Scrollbar.SetVisible(false);
 				m_InertiaTimer.Enabled = false;
-				m_CaretHandles.DragHandle(m_TextSelection, m_TextBox, m_ForMove);
+				m_CaretHandles.DragHandle(m_TextSelection, m_Document, m_ForMove);
 			}
 			else
 			{
@@ -1100,14 +1100,14 @@ namespace EvreRex.RoundTextBoxMultiline
 			m_Selection = true;
 			m_BlinkTimer.Enabled = false;
 			drawer.SetSmoothingMode(SmoothingMode.None);
-			LineCollection line = m_TextBox.GetLines()[m_TextProcessor.GetPosition().GetRow()];
+			LineCollection line = m_Document.GetLines()[m_TextProcessor.GetPosition().GetRow()];
 			TextPosition pos = line.GetPosition(m_TextProcessor.GetPosition().GetColumn());
 			int charNum = 0;
 			int i;
 			for (i = 0; i < pos.GetRow(); i++)
 				charNum += line.GetLine(i).GetText().Length;
 			TextPosition pos2 = new TextPosition(m_TextProcessor.GetPosition().GetRow(), charNum);
-			m_TextSelection.SelectWithLength(m_TextBox, pos2, line.GetLine(pos.GetRow()).GetText().Length);
+			m_TextSelection.SelectWithLength(m_Document, pos2, line.GetLine(pos.GetRow()).GetText().Length);
 			m_TextProcessor.SetPosition(m_TextSelection.GetSelectionStart());
 		}
 
@@ -1116,8 +1116,8 @@ namespace EvreRex.RoundTextBoxMultiline
 			base.Dispose(disposing);
 			if (!m_IsDisposed)
 			{
-				if (m_TextBox != null)
-					m_TextBox.GetLines().Clear();
+				if (m_Document != null)
+					m_Document.GetLines().Clear();
 				if (drawer != null)
 				{
 					drawer.Dispose();
@@ -1195,9 +1195,9 @@ namespace EvreRex.RoundTextBoxMultiline
 		{
 			if (position.GetRow() < 0 || position.GetColumn() < 0)
 				return false;
-			if (position.GetRow() >= m_TextBox.GetLines().Count)
+			if (position.GetRow() >= m_Document.GetLines().Count)
 				return false;
-			if (m_TextBox.GetLines()[position.GetRow()].GetCachedText().Length < position.GetColumn())
+			if (m_Document.GetLines()[position.GetRow()].GetCachedText().Length < position.GetColumn())
 				return false;
 			return true;
 		}
@@ -1207,9 +1207,9 @@ namespace EvreRex.RoundTextBoxMultiline
 			if (m_TextSelection.GetSelectionStart() < m_TextSelection.GetSelectionEnd() &&
 				ValidPosition(m_TextSelection.GetSelectionStart()) && ValidPosition(m_TextSelection.GetSelectionEnd()))
 			{
-				Point startMark = new Point(m_TextBox.MeasureOffsetX(m_TextSelection.GetSelectionStart()) + Margins.Left,
+				Point startMark = new Point(m_Document.MeasureOffsetX(m_TextSelection.GetSelectionStart()) + Margins.Left,
 					(m_TextSelection.GetSelectionStart().GetRow()) * m_RowHeight - m_Scroll + Margins.Top);
-				Point endMark = new Point(m_TextBox.MeasureOffsetX(m_TextSelection.GetSelectionEnd()) + Margins.Left,
+				Point endMark = new Point(m_Document.MeasureOffsetX(m_TextSelection.GetSelectionEnd()) + Margins.Left,
 					(m_TextSelection.GetSelectionEnd().GetRow()) * m_RowHeight - m_Scroll + Margins.Top);
 				if (!Color.Transparent.Equals(m_SelectionColor))
 				{
@@ -1220,7 +1220,7 @@ namespace EvreRex.RoundTextBoxMultiline
 						if (m_TextSelection.GetSelectionStart().GetRow() == m_TextSelection.GetSelectionEnd().GetRow())
 							pos.Width = endMark.X - startMark.X;
 						else
-							pos.Width = (int)(m_TextBox.GetLines()[m_TextSelection.GetSelectionStart().GetRow()].GetTotalWidth()
+							pos.Width = (int)(m_Document.GetLines()[m_TextSelection.GetSelectionStart().GetRow()].GetTotalWidth()
 								 - startMark.X + Margins.Left);
 						gx.FillRectangle(bCursor, pos);
 						pos.X = Margins.Left;
@@ -1228,7 +1228,7 @@ namespace EvreRex.RoundTextBoxMultiline
 							i < m_TextSelection.GetSelectionEnd().GetRow(); i++)
 						{
 							pos.Y = pos.Y + m_RowHeight;
-							pos.Width = (int)(m_TextBox.GetLines()[i].GetTotalWidth());
+							pos.Width = (int)(m_Document.GetLines()[i].GetTotalWidth());
 							gx.FillRectangle(bCursor, pos);
 						}
 						if (m_TextSelection.GetSelectionStart().GetRow() < m_TextSelection.GetSelectionEnd().GetRow())
@@ -1369,7 +1369,7 @@ namespace EvreRex.RoundTextBoxMultiline
 					m_TextProcessor.GetPosition().GetColumn() != 0)
 				{
 					m_TextProcessor.MoveLeft();
-					m_TextProcessor.SetPosition(m_TextBox.DeleteNext(m_TextProcessor.GetPosition()));
+					m_TextProcessor.SetPosition(m_Document.DeleteNext(m_TextProcessor.GetPosition()));
 				}
 
 				m_TextSelection.SetSelectionStart(m_TextProcessor.GetPosition());
@@ -1377,7 +1377,7 @@ namespace EvreRex.RoundTextBoxMultiline
 			}
 			else
 			{
-				m_TextProcessor.SetPosition(m_TextBox.DeleteRange(m_TextSelection.GetSelectionStart(),
+				m_TextProcessor.SetPosition(m_Document.DeleteRange(m_TextSelection.GetSelectionStart(),
 										m_TextSelection.GetSelectionEnd()));
 				m_TextSelection.SetSelectionStart(m_TextProcessor.GetPosition());
 				m_TextSelection.SetSelectionEnd(m_TextProcessor.GetPosition());
@@ -1390,13 +1390,13 @@ namespace EvreRex.RoundTextBoxMultiline
 			m_Selection = false;
 			if (m_TextSelection.GetSelectionStart() == m_TextSelection.GetSelectionEnd())
 			{
-				m_TextProcessor.SetPosition(m_TextBox.DeleteNext(m_TextProcessor.GetPosition()));
+				m_TextProcessor.SetPosition(m_Document.DeleteNext(m_TextProcessor.GetPosition()));
 				m_TextSelection.SetSelectionStart(m_TextProcessor.GetPosition());
 				m_TextSelection.SetSelectionEnd(m_TextProcessor.GetPosition());
 			}
 			else
 			{
-				m_TextProcessor.SetPosition(m_TextBox.DeleteRange(m_TextSelection.GetSelectionStart(), m_TextSelection.GetSelectionEnd()));
+				m_TextProcessor.SetPosition(m_Document.DeleteRange(m_TextSelection.GetSelectionStart(), m_TextSelection.GetSelectionEnd()));
 				m_TextSelection.SetSelectionStart(m_TextProcessor.GetPosition());
 				m_TextSelection.SetSelectionEnd(m_TextProcessor.GetPosition());
 			}
@@ -1449,10 +1449,10 @@ namespace EvreRex.RoundTextBoxMultiline
 				return;
 			m_Selection = false;
 			//If we have any selection we must delete it before inserting the character.
-			TextPosition RowColumnPosition = m_TextBox.DeleteRange(m_TextSelection.GetSelectionStart(),
+			TextPosition RowColumnPosition = m_Document.DeleteRange(m_TextSelection.GetSelectionStart(),
 				m_TextSelection.GetSelectionEnd());
 
-			RowColumnPosition = m_TextBox.InsertChar(pressed, RowColumnPosition);
+			RowColumnPosition = m_Document.InsertChar(pressed, RowColumnPosition);
 
 			m_TextProcessor.SetPosition(RowColumnPosition);
 			m_TextProcessor.MoveRight();
@@ -1460,7 +1460,7 @@ namespace EvreRex.RoundTextBoxMultiline
 
 		private void DrawStrings(Graphics gx, Rectangle visibleArea, int scrollValue)
 		{
-			if (m_TextBox.GetLines() == null || m_TextBox.GetLines().Count == 0)
+			if (m_Document.GetLines() == null || m_Document.GetLines().Count == 0)
 				return;
 
 			Rectangle rect = new Rectangle(visibleArea.X,
@@ -1469,11 +1469,11 @@ namespace EvreRex.RoundTextBoxMultiline
 			using (SolidBrush brush = new SolidBrush(ForeColor))
 			{
 				while ((rect.Y - visibleArea.Y < visibleArea.Height) &&
-					currentRow < m_TextBox.GetLines().Count)
+					currentRow < m_Document.GetLines().Count)
 				{
-					if (currentRow >= 0 && currentRow < m_TextBox.GetLines().Count)
+					if (currentRow >= 0 && currentRow < m_Document.GetLines().Count)
 					{
-						string temp = m_TextBox.GetLines()[currentRow].ToString().TrimEnd(m_SplitAt);
+						string temp = m_Document.GetLines()[currentRow].ToString().TrimEnd(m_SplitAt);
 						gx.DrawString(temp, Font, brush, rect, m_StringFormat);
 					}
 					rect.Y += m_RowHeight;
@@ -1525,18 +1525,18 @@ namespace EvreRex.RoundTextBoxMultiline
 			if (m_Scroll > 0)
 			{
 				ScrollPosition = m_Scroll - m_RowHeight;
-				m_CaretHandles.UpdateScroll(m_TextSelection, m_TextBox, m_Scroll, m_ForMove);
+				m_CaretHandles.UpdateScroll(m_TextSelection, m_Document, m_Scroll, m_ForMove);
 				RedrawForeground();
 			}
 		}
 
 		private void DownInertia()
 		{
-			if (m_Scroll < m_TextBox.GetLines().Count * m_RowHeight -
+			if (m_Scroll < m_Document.GetLines().Count * m_RowHeight -
 				((Height - Margins.Top - Margins.Bottom) / m_RowHeight) * m_RowHeight)
 			{
 				ScrollPosition = m_Scroll + m_RowHeight;
-				m_CaretHandles.UpdateScroll(m_TextSelection, m_TextBox, m_Scroll, m_ForMove);
+				m_CaretHandles.UpdateScroll(m_TextSelection, m_Document, m_Scroll, m_ForMove);
 				RedrawForeground();
 			}
 		}
@@ -1598,10 +1598,10 @@ namespace EvreRex.RoundTextBoxMultiline
 			{
 				ScrollPosition = (m_TextProcessor.GetPosition().GetRow() + 1) * m_RowHeight - Height + Margins.Top + Margins.Bottom;
 			}
-			if (m_Scroll > m_TextBox.GetLines().Count * m_RowHeight -
+			if (m_Scroll > m_Document.GetLines().Count * m_RowHeight -
 				((Height - Margins.Top - Margins.Bottom) / m_RowHeight) * m_RowHeight)
 			{
-				ScrollPosition = m_TextBox.GetLines().Count * m_RowHeight -
+				ScrollPosition = m_Document.GetLines().Count * m_RowHeight -
 						(Height - Margins.Top - Margins.Bottom);
 			}
 			if (m_Scroll < 0)
@@ -1614,7 +1614,7 @@ namespace EvreRex.RoundTextBoxMultiline
 		void ITextChangeListener.OnTextChanged()
 		{
 			OnTextChanged(EventArgs.Empty);
-			m_TextSelection.ClampSelection(m_TextBox);
+			m_TextSelection.ClampSelection(m_Document);
 			RedrawForeground();
 		}
 		#endregion
@@ -1632,7 +1632,7 @@ namespace EvreRex.RoundTextBoxMultiline
 			//Calculating area of displaying
 			if (!m_Selection)
 			{
-				m_TextSelection.SelectWithLength(m_TextBox, m_TextProcessor.GetPosition(), 0);
+				m_TextSelection.SelectWithLength(m_Document, m_TextProcessor.GetPosition(), 0);
 			}
 			if (m_GoingPageDown)
 			{
@@ -1655,10 +1655,10 @@ namespace EvreRex.RoundTextBoxMultiline
 				}
 
 			}
-			if (m_Scroll > m_TextBox.GetLines().Count * m_RowHeight -
+			if (m_Scroll > m_Document.GetLines().Count * m_RowHeight -
 				((Height - Margins.Top - Margins.Bottom) / m_RowHeight) * m_RowHeight)
 			{
-				ScrollPosition = m_TextBox.GetLines().Count * m_RowHeight -
+				ScrollPosition = m_Document.GetLines().Count * m_RowHeight -
 						(Height - Margins.Top - Margins.Bottom);
 			}
 			if (m_Scroll < 0)
@@ -1716,7 +1716,7 @@ namespace EvreRex.RoundTextBoxMultiline
 				FixBounceEffect();
 				return;
 			}
-			if ((m_Scroll + Height - Margins.Top - Margins.Bottom) > (m_TextBox.GetLines().Count * m_RowHeight))
+			if ((m_Scroll + Height - Margins.Top - Margins.Bottom) > (m_Document.GetLines().Count * m_RowHeight))
 			{
 				FixBounceEffect2();
 				return;
@@ -1733,12 +1733,12 @@ namespace EvreRex.RoundTextBoxMultiline
 		private void FixBounceEffect2()
 		{
 			int scrollStepCount;
-			if (m_TextBox.GetLines().Count * m_RowHeight > Height - Margins.Top - Margins.Bottom)
+			if (m_Document.GetLines().Count * m_RowHeight > Height - Margins.Top - Margins.Bottom)
 			{
 				scrollStepCount = (m_Scroll + Height - Margins.Top -
-						Margins.Bottom - m_TextBox.GetLines().Count * m_RowHeight) / 3;
+						Margins.Bottom - m_Document.GetLines().Count * m_RowHeight) / 3;
 				MakeScroll(-scrollStepCount);
-				ScrollPosition = m_TextBox.GetLines().Count * m_RowHeight - (Height - Margins.Top - Margins.Bottom);
+				ScrollPosition = m_Document.GetLines().Count * m_RowHeight - (Height - Margins.Top - Margins.Bottom);
 			}
 			else
 			{
@@ -1759,7 +1759,7 @@ namespace EvreRex.RoundTextBoxMultiline
 
 		private void FocusRectangle()
 		{
-			if (m_Scrollbar != null && m_TextBox != null && m_TextBox.GetLines() != null && m_RowHeight != 0)
+			if (m_Scrollbar != null && m_Document != null && m_Document.GetLines() != null && m_RowHeight != 0)
 			{
 				m_Scrollbar.SetRadius(ScrollBarRadius);
 
@@ -1770,7 +1770,7 @@ namespace EvreRex.RoundTextBoxMultiline
 				m_Scrollbar.SetLocation(new Point(Width - (int)(ScrollBarWidth * m_ScaleFactor.Height) - (int)(3 * m_ScaleFactor.Height),
 					(Radius + 1) * (int)m_ScaleFactor.Height));
 				m_Scrollbar.SetMinimum(0);
-				m_Scrollbar.SetMaximum(m_TextBox.GetLines().Count);
+				m_Scrollbar.SetMaximum(m_Document.GetLines().Count);
 			}
 		}
 
