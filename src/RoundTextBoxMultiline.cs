@@ -770,7 +770,7 @@ namespace EvreRex.RoundTextBoxMultiline
 		/// Implements the IScrollListener interface method
 		/// </summary>
 		/// <param name="scroller"></param>
-		void IScrollListener.ScrollFinished(ScrollEndKind scroller)
+		void IScrollListener.ScrollFinished(ScrollEndKind kind)
 		{
 			FindAutoscrollStepCount();
 			DrawAlphaFade();
@@ -1252,13 +1252,12 @@ namespace EvreRex.RoundTextBoxMultiline
 		private SizeF GetScaleFactor()
 		{
 			SizeF current = CurrentAutoScaleDimensions;
-			return new SizeF(current.Width / 96f, CurrentAutoScaleDimensions.Height / 96f);
+			return new SizeF(current.Width / 96f, current.Height / 96f);
 		}
 
 		private int GetRowHeight(Graphics aGraphics)
 		{
-			int rowHeight = (int)(aGraphics.MeasureString(ResourceStrings.GetString(-1958817157), Font).Height * m_RowHeightScale);
-			return rowHeight;
+			return (int)(aGraphics.MeasureString(ResourceStrings.GetString(-1958817157), Font).Height * m_RowHeightScale);
 		}
 
 		private void DownKeyPressed(KeyEventArgs e)
@@ -1672,15 +1671,15 @@ namespace EvreRex.RoundTextBoxMultiline
 	  /// </summary>
 		private void ResetMarginsOnLayoutChanged()
 		{
-			const int maxMargin = 0;
-			if (Margins.Top < maxMargin)
-				Margins.Top = maxMargin;
-			if (Margins.Right < maxMargin)
-				Margins.Right = maxMargin;
-			if (Margins.Bottom < maxMargin)
-				Margins.Bottom = maxMargin;
-			if (Margins.Left < maxMargin)
-				Margins.Left = maxMargin;
+			const int minMargin = 0;
+			if (Margins.Top < minMargin)
+				Margins.Top = minMargin;
+			if (Margins.Right < minMargin)
+				Margins.Right = minMargin;
+			if (Margins.Bottom < minMargin)
+				Margins.Bottom = minMargin;
+			if (Margins.Left < minMargin)
+				Margins.Left = minMargin;
 		}
 
 		private void BlinkTimer_Tick(object sender, EventArgs e)
