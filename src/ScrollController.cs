@@ -21,8 +21,8 @@ internal sealed class ScrollAnimator
     private bool animationDone;
     private bool isFlinging;
     public static int stepSize = 2;
-    private int shortTimeout = 330;
-    private int longTimeout = 280;
+    private int lowDpiTimeout = 330;
+    private int highDpiTimeout = 280;
     private bool enabled = true;
     private bool firstMove = true;
     public ScrollAnimator(IScrollListener listener)
@@ -55,21 +55,21 @@ internal sealed class ScrollAnimator
             }
         };
     }
-    public int GetShortTimeout()
+    public int GetLowDpiTimeout()
     {
-        return shortTimeout;
+        return lowDpiTimeout;
     }
-    public void SetShortTimeout(int value)
+    public void SetLowDpiTimeout(int value)
     {
-        shortTimeout = value;
+        lowDpiTimeout = value;
     }
-    public int GetLongTimeout()
+    public int GetHighDpiTimeout()
     {
-        return longTimeout;
+        return highDpiTimeout;
     }
-    public void SetLongTimeout(int value)
+    public void SetHighDpiTimeout(int value)
     {
-        longTimeout = value;
+        highDpiTimeout = value;
     }
     public IScrollListener GetTarget()
     {
@@ -263,7 +263,7 @@ internal sealed class ScrollAnimator
     }
     private int Decay(int value)
     {
-        return (int)((float)Math.Abs(value) * 0.4f + 1f);
+        return (int)(Math.Abs(value) * 0.4f + 1f);
     }
     private void StepY()
     {
@@ -329,8 +329,8 @@ internal sealed class ScrollAnimator
     {
         if (target.ScaleFactor.Height > 1f)
         {
-            return longTimeout;
+            return highDpiTimeout;
         }
-        return shortTimeout;
+        return lowDpiTimeout;
     }
 }
