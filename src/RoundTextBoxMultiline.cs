@@ -94,7 +94,7 @@ namespace EvreRex.RoundTextBoxMultiline
 		#region Inertia variables
 
 		private Timer m_InertiaTimer;
-		private Point m_ForMove;
+		private Point m_DragPoint;
 		private AutoScrollDirection m_InertionDirection = AutoScrollDirection.None;
 		private ScrollAnimator m_ScrollAnimator;
 
@@ -193,7 +193,7 @@ namespace EvreRex.RoundTextBoxMultiline
 			drawer = new DrawingHelper();
 			m_ScrollAnimator = new ScrollAnimator(this);
 
-			FocusRectangle();
+			LayoutScrollBar();
 			m_Scrollbar.SetScrollPosition(0);
 
 			m_InertiaTimer = new Timer();
@@ -409,7 +409,7 @@ namespace EvreRex.RoundTextBoxMultiline
 						m_Radius = 0;
 
 					ResetMarginsOnLayoutChanged();
-					FocusRectangle();
+					LayoutScrollBar();
 					RedrawBackground();
 				}
 			}
@@ -482,7 +482,7 @@ namespace EvreRex.RoundTextBoxMultiline
 						m_CaretHandles.SetBounds(new Rectangle(
 							m_Layout.Left, m_Layout.Top, Width - m_Layout.Left - m_Layout.Right,
 							Height - m_Layout.Top - m_Layout.Bottom));
-					FocusRectangle();
+					LayoutScrollBar();
 					RedrawForeground();
 				}
 			}
@@ -572,7 +572,7 @@ namespace EvreRex.RoundTextBoxMultiline
 				{
 					m_ScrollBarWidth = value;
 					Margins.Right = value + 3;
-					FocusRectangle();
+					LayoutScrollBar();
 					RedrawForeground();
 				}
 			}
@@ -592,7 +592,7 @@ namespace EvreRex.RoundTextBoxMultiline
 				if (m_ScrollBarRadius != value && value > -1)
 				{
 					m_ScrollBarRadius = value;
-					FocusRectangle();
+					LayoutScrollBar();
 					RedrawForeground();
 				}
 			}
@@ -640,7 +640,7 @@ namespace EvreRex.RoundTextBoxMultiline
 					m_Document.SetFont(Font);
 					m_RowHeight = GetRowHeight(m_Graphics);
 					m_CaretHandles.SetLineHeight(m_RowHeight);
-					FocusRectangle();
+					LayoutScrollBar();
 				}
 			}
 		}
@@ -669,7 +669,7 @@ namespace EvreRex.RoundTextBoxMultiline
 					m_RowHeightScale = value;
 					m_RowHeight = GetRowHeight(m_Graphics);
 					m_CaretHandles.SetLineHeight(m_RowHeight);
-					FocusRectangle();
+					LayoutScrollBar();
 					RedrawForeground();
 				}
 			}
@@ -875,7 +875,7 @@ namespace EvreRex.RoundTextBoxMultiline
 						Margins.Left, Margins.Top, Width - Margins.Left - Margins.Right,
 						Height - Margins.Top - Margins.Bottom));
 			}
-			FocusRectangle();
+			LayoutScrollBar();
 			RedrawBackground();
 		}
 
@@ -961,7 +961,7 @@ namespace EvreRex.RoundTextBoxMultiline
 
 		protected override void OnTextChanged(EventArgs e)
 		{
-			FocusRectangle();
+			LayoutScrollBar();
 			base.OnTextChanged(e);
 		}
 
@@ -1061,7 +1061,7 @@ namespace EvreRex.RoundTextBoxMultiline
 			}
 			if (m_Selection)
 			{
-				m_ForMove = new Point(e.X, e.Y);
+				m_DragPoint = new Point(e.X, e.Y);
 				if (e.Y >= Height - Margins.Bottom - 5)
 				{
 					if (m_InertiaTimer.Enabled)
@@ -1086,7 +1086,7 @@ namespace EvreRex.RoundTextBoxMultiline
 				}
 				m_Scrollbar.SetVisible(false);
 				m_InertiaTimer.Enabled = false;
-				m_CaretHandles.DragHandle(m_TextSelection, m_Document, m_ForMove);
+				m_CaretHandles.DragHandle(m_TextSelection, m_Document, m_DragPoint);
 			}
 			else
 			{
@@ -1213,7 +1213,7 @@ namespace EvreRex.RoundTextBoxMultiline
 					(m_TextSelection.GetSelectionEnd().GetRow()) * m_RowHeight - m_Scroll + Margins.Top);
 				if (!Color.Transparent.Equals(m_SelectionColor))
 				{
-					SolidBrush bCursor = new SolidBrush(m_SelectionColor);
+					SolidBrush bSelection = new SolidBrush(m_SelectionColor);
 					try
 					{
 						Rectangle pos = new Rectangle(startMark.X, startMark.Y, 0, m_RowHeight);
@@ -1222,26 +1222,26 @@ namespace EvreRex.RoundTextBoxMultiline
 						else
 							pos.Width = (int)(m_Document.GetLines()[m_TextSelection.GetSelectionStart().GetRow()].GetTotalWidth()
 								 - startMark.X + Margins.Left);
-						gx.FillRectangle(bCursor, pos);
+						gx.FillRectangle(bSelection, pos);
 						pos.X = Margins.Left;
 						for (int i = m_TextSelection.GetSelectionStart().GetRow() + 1;
 							i < m_TextSelection.GetSelectionEnd().GetRow(); i++)
 						{
 							pos.Y = pos.Y + m_RowHeight;
 							pos.Width = (int)(m_Document.GetLines()[i].GetTotalWidth());
-							gx.FillRectangle(bCursor, pos);
+							gx.FillRectangle(bSelection, pos);
 						}
 						if (m_TextSelection.GetSelectionStart().GetRow() < m_TextSelection.GetSelectionEnd().GetRow())
 						{
 							pos.Width = endMark.X - Margins.Left;
 							pos.Y = pos.Y + m_RowHeight;
-							gx.FillRectangle(bCursor, pos);
+							gx.FillRectangle(bSelection, pos);
 						}
 					}
 					finally
 					{
-						if (bCursor != null)
-							bCursor.Dispose();
+						if (bSelection != null)
+							bSelection.Dispose();
 					}
 				}
 				DrawLeftSelectionMark(gx, startMark.X, startMark.Y, m_RowHeight);
@@ -1524,7 +1524,7 @@ namespace EvreRex.RoundTextBoxMultiline
 			if (m_Scroll > 0)
 			{
 				ScrollPosition = m_Scroll - m_RowHeight;
-				m_CaretHandles.UpdateScroll(m_TextSelection, m_Document, m_Scroll, m_ForMove);
+				m_CaretHandles.UpdateScroll(m_TextSelection, m_Document, m_Scroll, m_DragPoint);
 				RedrawForeground();
 			}
 		}
@@ -1535,7 +1535,7 @@ namespace EvreRex.RoundTextBoxMultiline
 				((Height - Margins.Top - Margins.Bottom) / m_RowHeight) * m_RowHeight)
 			{
 				ScrollPosition = m_Scroll + m_RowHeight;
-				m_CaretHandles.UpdateScroll(m_TextSelection, m_Document, m_Scroll, m_ForMove);
+				m_CaretHandles.UpdateScroll(m_TextSelection, m_Document, m_Scroll, m_DragPoint);
 				RedrawForeground();
 			}
 		}
@@ -1756,7 +1756,7 @@ namespace EvreRex.RoundTextBoxMultiline
 			}
 		}
 
-		private void FocusRectangle()
+		private void LayoutScrollBar()
 		{
 			if (m_Scrollbar != null && m_Document != null && m_Document.GetLines() != null && m_RowHeight != 0)
 			{
